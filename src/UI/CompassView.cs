@@ -79,9 +79,9 @@ namespace OpenMinimap.UI
 
             for (int i = 0; i < 8; i++)
             {
-                // Only "N" (i == 0) counts as cardinal. It alone shows when intercardinals are
-                // off, and it alone gets the larger bold style.
-                _labels.Add(MakeLabel(Names[i], Angles[i], cardinal: i == 0));
+                // N, E, S and W (every other entry) are cardinal. They alone show when
+                // intercardinals are off, and they get the larger bold style.
+                _labels.Add(MakeLabel(Names[i], Angles[i], cardinal: i % 2 == 0));
             }
             // 24 ticks at 15° steps cover the full circle; Refresh derives each tick's angle from
             // its index.
@@ -172,7 +172,7 @@ namespace OpenMinimap.UI
             float heading = cam.eulerAngles.y;
             float ppd = width / SpanDeg;    // pixels per degree
             float half = SpanDeg * 0.5f;
-            float sign = cfg.CompassInvert.Value ? -1f : 1f;
+            float sign = cfg.CompassInvert.Value ? 1f : -1f;
             bool showInter = cfg.CompassIntercardinals.Value;
             bool showTicks = cfg.CompassTicks.Value;
 
@@ -181,9 +181,9 @@ namespace OpenMinimap.UI
                 bool show = lbl.Cardinal || showInter;
                 if (show)
                 {
-                    // DeltaAngle gives heading minus label angle, wrapped to [-180, 180]. At
-                    // heading 30° and width 480, N sits at x = 160, while E (delta -60) falls
-                    // outside ±45 and is hidden.
+                    // DeltaAngle gives heading minus label angle, wrapped to [-180, 180], and the
+                    // sign turns it into label angle minus heading. At heading 30° and width 480,
+                    // N sits at x = -160, while E (delta 60) falls outside ±45 and is hidden.
                     float delta = sign * Mathf.DeltaAngle(lbl.Angle, heading);
                     show = Mathf.Abs(delta) <= half;
                     if (show) lbl.Rect.anchoredPosition = new Vector2(delta * ppd, 0f);

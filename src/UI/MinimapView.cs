@@ -171,7 +171,7 @@ namespace OpenMinimap.UI
         {
             bool isTeleporter = m.Kind == MapKind.Teleporter;
             // Icons are keyed by marker Id. Teleporters also get a charge ring under the same Id.
-            _icons[m.Id] = MarkerIcon.Create(_container, m, isTeleporter, isPlayer: false);
+            _icons[m.Id] = MarkerIcon.Create(_container, m, isTeleporter, withDistanceLabel: false);
             if (isTeleporter) _chargeRings[m.Id] = MakeChargeRing();
         }
 
@@ -274,12 +274,11 @@ namespace OpenMinimap.UI
                 // Sizes are written only on change, so unchanged frames don't dirty the layout.
                 if (!Mathf.Approximately(_coneRect.sizeDelta.x, coneSize))
                     _coneRect.sizeDelta = new Vector2(coneSize, coneSize);
-                // With a fixed container the cone gets -yaw, the same heading the arrow shows. In
-                // rotating mode the container already supplies the turn, so the cone keeps
-                // identity.
+                // The cone gets -yaw in both modes, so it shows the same heading as the arrow. With a
+                // fixed container that is the heading itself; in rotating mode it cancels the
+                // container's +yaw, so the cone points up like the arrow.
                 _coneRect.localPosition = Vector3.zero;
-                // When the container is fixed, the cone carries the heading itself.
-                _coneRect.localRotation = rotate ? Quaternion.identity : Quaternion.Euler(0, 0, -yaw);
+                _coneRect.localRotation = Quaternion.Euler(0, 0, -yaw);
             }
 
             // Distance grid rings. Only drawn when their true radius fits inside the mask.
