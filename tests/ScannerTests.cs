@@ -95,25 +95,33 @@ namespace Tests
         [Fact]
         public void UsedPurchasablesHideAfterTheirGraceAndComeBack()
         {
-            var scene = World.Start("stage", "player 0 0 0 0",
+            var scene = World.Start("option General Display Both", "stage", "player 0 0 0 0",
                 "spawn chest 0 0 10 PurchaseInteraction,ChestBehavior", "spawn shrine 0 0 20 PurchaseInteraction,ShrineBehavior",
                 "spawn barrel 0 0 30 PurchaseInteraction,BarrelInteraction", "frames 1",
                 "set chest available=false", "set shrine available=false", "set barrel Networkopened=true", "frames 1 0.1",
                 "frames 1 0.6");
-            Assert.True(World.Visible("chest"));
-            Assert.False(World.Visible("barrel"));
+            // An icon is on screen only when it shows on the minimap and on the compass alike.
+            void Icon(string kind, bool shown)
+            {
+                Assert.Equal(shown, scene.Shown(World.Map + "icon_" + kind));
+                Assert.Equal(shown, scene.Shown(World.Strip + "icon_" + kind));
+            }
+            Icon("Chest", true);
+            Icon("Barrel", false);
             Assert.Equal(0.35f, scene.Find(World.Map + "icon_Chest").GetComponent<UnityEngine.UI.Image>().color.a);
             scene.Run("frames 1 0.2");
-            Assert.False(World.Visible("chest"));
+            Icon("Chest", false);
             scene.Run("frames 1 9.1");
-            Assert.True(World.Visible("shrine"));
+            Icon("Shrine", true);
             scene.Run("frames 1 0.2");
-            Assert.False(World.Visible("shrine"));
+            Icon("Shrine", false);
 
-            scene.Run("set chest available=true", "set shrine available=true", "frames 1");
-            Assert.True(World.Visible("chest"));
-            Assert.True(World.Visible("shrine"));
-            Assert.False(World.Visible("barrel"));
+            // Turned east while they were hidden: the chest comes back at its place for that heading.
+            scene.Run("player 0 0 0 90", "frames 1", "set chest available=true", "set shrine available=true", "frames 1");
+            Icon("Chest", true);
+            Icon("Shrine", true);
+            Icon("Barrel", false);
+            Assert.Equal(-228f, scene.Find(World.Strip + "icon_Chest").localPosition.x, 3);
         }
 
         [Fact]

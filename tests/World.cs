@@ -66,7 +66,5 @@ namespace Tests
         public static bool Shown(this Scene scene, string path) => scene.Find(path).gameObject.activeInHierarchy;
 
         public static TrackedMarker Marker(string name) => MapScanner.All.SingleOrDefault(m => m.Source.name == name);
-
-        public static bool Visible(string name) => MapScanner.Visible.Any(m => m.Source.name == name);
     }
 }

@@ -210,7 +210,8 @@ namespace OpenMinimap.UI
             bool boost = cfg.CompassCenterBoost.Value;
             bool distLabels = cfg.CompassDistanceLabels.Value;
             float inset = 12f;
-            foreach (var m in MapScanner.Visible)
+            // Every tracked marker, so the icon of one the scanner hid (Show is false) is turned off.
+            foreach (var m in MapScanner.All)
             {
                 // Markers with no compass icon are skipped here, not created.
                 if (!_icons.TryGetValue(m.Id, out var inst) || inst.Root == null) continue;

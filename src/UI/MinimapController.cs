@@ -119,10 +119,12 @@ public sealed class MinimapController : MonoBehaviour
         float camYaw = cam.eulerAngles.y;
         Vector3 origin = body.transform.position;
 
-        foreach (var m in MapScanner.Visible)
+        // Every tracked marker, so one the scanner hid is flagged too and the views turn its icon off.
+        foreach (var m in MapScanner.All)
         {
-            // A marker whose object is gone is hidden; its other fields keep last frame's values.
-            if (!m.Transform)
+            // A marker whose object is gone, or that the scanner hid, is not shown; its other fields
+            // keep last frame's values.
+            if (!m.Transform || m.Hidden)
             {
                 m.Show = false;
                 continue;

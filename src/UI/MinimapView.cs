@@ -344,8 +344,9 @@ namespace OpenMinimap.UI
                 if (!string.IsNullOrEmpty(info) && _stageLabel.text != info) _stageLabel.text = info;
             }
 
-            // Position markers. Iterate only visible ones.
-            foreach (var m in MapScanner.Visible)
+            // Position markers. Walks every tracked marker, so the icon of one the scanner hid
+            // (Show is false) is turned off too.
+            foreach (var m in MapScanner.All)
             {
                 // Skips markers with no icon here, or whose icon root is gone.
                 if (!_icons.TryGetValue(m.Id, out var inst) || inst.Root == null) continue;
