@@ -76,6 +76,15 @@ namespace Tests
             scene.Run("option Minimap ClampToEdge false", "frames 1");
             Assert.False(scene.Shown(World.Map + "icon_Shrine"));
             Assert.True(scene.Shown(World.Map + "icon_Chest"));
+
+            // The teleporter's charge ring goes with its icon: past the rim, then with its kind off.
+            scene.Run("player 0 0 200 45", "frames 1");
+            Assert.False(scene.Shown(World.Map + "icon_Teleporter"));
+            Assert.False(scene.Shown(World.Map + "charge_radius"));
+            scene.Run("player 0 0 0 45", "frames 1");
+            Assert.True(scene.Shown(World.Map + "charge_radius"));
+            scene.Run("option Kind.Teleporter Enabled false", "frames 1");
+            Assert.False(scene.Shown(World.Map + "charge_radius"));
         }
 
         [Fact]
@@ -87,6 +96,7 @@ namespace Tests
             float X(string path) => scene.Find("OpenMinimap.Compass/" + path).localPosition.x;
 
             Assert.Equal(-160f, X("cardinal_N"), 3);
+            Assert.Equal(-160f, X("tick"), 3);
             Assert.Equal(160f, X("Markers/icon_Chest"), 3);
             Assert.Equal(228f, X("Markers/icon_Shrine"), 3);
             Assert.Equal("10m", scene.Find(World.Strip + "icon_Chest/distance").GetComponent<TextMeshProUGUI>().text);

@@ -353,6 +353,7 @@ namespace OpenMinimap.UI
                 if (!m.Show)
                 {
                     if (inst.Root.activeSelf) inst.Root.SetActive(false);
+                    HideChargeRing(m.Id);
                     continue;
                 }
 
@@ -362,8 +363,8 @@ namespace OpenMinimap.UI
                 if (dist > clampRadius)
                 {
                     // With clamping off, markers beyond the radius are hidden instead of pinned to
-                    // the rim.
-                    if (!clamp) { if (inst.Root.activeSelf) inst.Root.SetActive(false); continue; }
+                    // the rim, and so is a teleporter's charge ring.
+                    if (!clamp) { if (inst.Root.activeSelf) inst.Root.SetActive(false); HideChargeRing(m.Id); continue; }
                     // Scales the offset back onto the radius while keeping its direction. Delta
                     // (60, 80) at zoom 2 gives (120, 160), distance 200. With radius 130 it is
                     // scaled by 0.65 to (78, 104).
@@ -443,6 +444,12 @@ namespace OpenMinimap.UI
                     }
                 }
             }
+        }
+
+        // The charge ring is not under the icon's root, so hiding the icon leaves it drawn.
+        private void HideChargeRing(int id)
+        {
+            if (_chargeRings.TryGetValue(id, out var ring) && ring.gameObject.activeSelf) ring.gameObject.SetActive(false);
         }
 
         // Generated once and shared by every view.
