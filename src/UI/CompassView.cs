@@ -272,9 +272,8 @@ namespace OpenMinimap.UI
                 if (inst.Elevation.gameObject.activeSelf != showArrow) inst.Elevation.gameObject.SetActive(showArrow);
                 if (showArrow)
                 {
-                    // Above the player the arrow rotates -90°; below, it rotates by SpanDeg, so
-                    // changing SpanDeg also turns the downward arrow.
-                    inst.ElevationRect.localRotation = Quaternion.Euler(0f, 0f, m.YOffset > 0f ? -90f : SpanDeg);
+                    // Above the player the arrow rotates -90°, below it 90°, as on the minimap.
+                    inst.ElevationRect.localRotation = Quaternion.Euler(0f, 0f, m.YOffset > 0f ? -90f : 90f);
                     var ec = inst.Elevation.color;
                     float ea = 0.95f * alphaScale;
                     if (!Mathf.Approximately(ec.a, ea)) { ec.a = ea; inst.Elevation.color = ec; }
