@@ -77,7 +77,7 @@ namespace OpenMinimap.UI
             bdImg.color = new Color(0.04f, 0.05f, 0.08f, 0.55f);
             bdImg.raycastTarget = false;
 
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < Names.Length; i++)
             {
                 // N, E, S and W (every other entry) are cardinal. They alone show when
                 // intercardinals are off, and they get the larger bold style.
@@ -253,7 +253,7 @@ namespace OpenMinimap.UI
                 inst.Root.transform.localPosition = new Vector3(x, 0f, 0f);
                 inst.Root.transform.localRotation = Quaternion.identity;
 
-                var iconRect = ((Graphic)inst.Image).rectTransform;
+                var iconRect = inst.Image.rectTransform;
                 // Size is kind size × global scale × 0.85 when clamped × boost scale, and is
                 // written only when it changes.
                 float size = cfg.Kinds[m.Kind].Size.Value * cfg.IconScale.Value * (clamped ? 0.85f : 1f) * scale;
