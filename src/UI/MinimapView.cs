@@ -197,8 +197,7 @@ namespace OpenMinimap.UI
         {
             if (_icons.TryGetValue(m.Id, out var inst))
             {
-                var tmp = inst;
-                MarkerIcon.Destroy(ref tmp);
+                MarkerIcon.Destroy(ref inst);
                 _icons.Remove(m.Id);
             }
             if (_chargeRings.TryGetValue(m.Id, out var ring))
