@@ -45,7 +45,7 @@ namespace OpenMinimap
         private void Start()
         {
             Config.RegisterRiskOfOptions(
-                "OpenMinimap",
+                GUID,
                 "Minimap (top-right) and optional compass (top-center) HUD using in-game icons. " +
                 "Zoom, orientation, opacity and every object category are selectable. Supports all DLC content.",
                 Name);
@@ -94,8 +94,7 @@ namespace OpenMinimap
         {
             // FindObjectsOfType returns active objects only, so disabled interactables are absent
             // from the dump. The truth checks skip destroyed objects.
-            var purchases = UnityEngine.Object.FindObjectsOfType<PurchaseInteraction>();
-            foreach (var p in purchases)
+            foreach (var p in UnityEngine.Object.FindObjectsOfType<PurchaseInteraction>())
             {
                 if (p)
                 {
@@ -103,8 +102,7 @@ namespace OpenMinimap
                                 $"available={p.available} components={Describe(p.gameObject)}");
                 }
             }
-            var generics = UnityEngine.Object.FindObjectsOfType<GenericInteraction>();
-            foreach (var g in generics)
+            foreach (var g in UnityEngine.Object.FindObjectsOfType<GenericInteraction>())
             {
                 if (g)
                 {
@@ -120,9 +118,8 @@ namespace OpenMinimap
         /// </summary>
         private static string Describe(GameObject go)
         {
-            var components = go.GetComponents<Component>();
             var names = new List<string>(8);
-            foreach (var c in components)
+            foreach (var c in go.GetComponents<Component>())
             {
                 if (c) names.Add(c.GetType().Name);
             }
