@@ -23,7 +23,7 @@ namespace OpenMinimap
         public const string Version = "1.0.0";
 
         internal static ManualLogSource Log;
-        internal static MinimapConfig Config { get; private set; }
+        internal static new MinimapConfig Config { get; private set; }
 
         /// <summary>
         /// Every handler added here is a static event subscription. OnDestroy removes the same
