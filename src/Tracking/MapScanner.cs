@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using RoR2;
 using UnityEngine;
 
@@ -60,8 +61,8 @@ namespace OpenMinimap.Tracking
 
         // Cached PickupIndex-flavored fields/properties per concrete MonoBehaviour type, so
         // ReadPickupIndex doesn't re-walk member lists with GetComponents allocations per marker.
-        private static readonly Dictionary<Type, System.Reflection.MemberInfo[]> PickupIndexMembers =
-            new Dictionary<Type, System.Reflection.MemberInfo[]>(64);
+        private static readonly Dictionary<Type, MemberInfo[]> PickupIndexMembers =
+            new Dictionary<Type, MemberInfo[]>(64);
 
         public static event Action<TrackedMarker> MarkerAdded;
         public static event Action<TrackedMarker> MarkerRemoved;
@@ -595,14 +596,14 @@ namespace OpenMinimap.Tracking
                 // type.
                 if (!PickupIndexMembers.TryGetValue(type, out var members))
                 {
-                    var list = new List<System.Reflection.MemberInfo>(4);
-                    foreach (var f in type.GetFields(System.Reflection.BindingFlags.Public
-                                                     | System.Reflection.BindingFlags.NonPublic
-                                                     | System.Reflection.BindingFlags.Instance))
+                    var list = new List<MemberInfo>(4);
+                    foreach (var f in type.GetFields(BindingFlags.Public
+                                                     | BindingFlags.NonPublic
+                                                     | BindingFlags.Instance))
                         if (f.FieldType == typeof(PickupIndex)) list.Add(f);
-                    foreach (var p in type.GetProperties(System.Reflection.BindingFlags.Public
-                                                         | System.Reflection.BindingFlags.NonPublic
-                                                         | System.Reflection.BindingFlags.Instance))
+                    foreach (var p in type.GetProperties(BindingFlags.Public
+                                                         | BindingFlags.NonPublic
+                                                         | BindingFlags.Instance))
                         if (p.PropertyType == typeof(PickupIndex) && p.CanRead
                             && p.GetIndexParameters().Length == 0) list.Add(p);
                     members = list.ToArray();
@@ -618,10 +619,10 @@ namespace OpenMinimap.Tracking
                         PickupIndex idx;
                         switch (member)
                         {
-                            case System.Reflection.FieldInfo f:
+                            case FieldInfo f:
                                 idx = (PickupIndex)f.GetValue(mb);
                                 break;
-                            case System.Reflection.PropertyInfo p:
+                            case PropertyInfo p:
                                 idx = (PickupIndex)p.GetValue(mb);
                                 break;
                             default:
