@@ -432,7 +432,6 @@ namespace OpenMinimap.Tracking
                 bool equipmentBarrel = (!string.IsNullOrEmpty(token)
                         && token.IndexOf("EQUIPMENTBARREL", cmp) >= 0)
                     || go.name.IndexOf("EquipmentBarrel", cmp) >= 0;
-                tinted = false;
                 return equipmentBarrel ? MapKind.EquipmentBarrel : MapKind.Barrel;
             }
 
@@ -441,8 +440,7 @@ namespace OpenMinimap.Tracking
                 return go.name.IndexOf("Potential", cmp) < 0 ? MapKind.CommandCube : MapKind.VoidPotential;
 
             // Chests: the prefab name picks out gold and category chests.
-            bool isChest = pi.GetComponent<ChestBehavior>();
-            if (isChest)
+            if (pi.GetComponent<ChestBehavior>())
             {
                 if (go.name.IndexOf("GoldChest", cmp) >= 0) return MapKind.GoldChest;
 
@@ -491,11 +489,9 @@ namespace OpenMinimap.Tracking
             if (!string.IsNullOrEmpty(ctx) && ctx.IndexOf("DUPLICATOR", cmp) >= 0)
                 return MapKind.Printer;
 
-            // Terminals under a multishop controller form a tinted triple shop.
-            bool isMultiShopTerminal = pi.GetComponentInParent<MultiShopController>();
-            // Terminals under a MultiShopController become MultishopTriple here, so they never
-            // reach the clustering pass.
-            if (isMultiShopTerminal)
+            // Terminals under a multishop controller form a tinted triple shop. They become
+            // MultishopTriple here, so they never reach the clustering pass.
+            if (pi.GetComponentInParent<MultiShopController>())
             {
                 tinted = true;
                 return MapKind.MultishopTriple;
