@@ -83,7 +83,7 @@ namespace OpenMinimap.Util
             return Bake(size, (x, y) => Color.white);
         }
 
-        /// <summary>Isoceles triangle with its apex at the top. Smoothed edges.</summary>
+        /// <summary>Isosceles triangle with its apex at the top. Smoothed edges.</summary>
         public static Texture2D TriangleAlpha(int size)
         {
             Vector2 apex = new Vector2(size * 0.5f, size * 0.92f);
@@ -157,8 +157,8 @@ namespace OpenMinimap.Util
                     }
                     minDist = Mathf.Min(minDist, Mathf.Abs(d));
                 }
-                float a2 = Mathf.Clamp01(minDist + 0.5f);
-                return new Color(1f, 1f, 1f, a2);
+                float alpha = Mathf.Clamp01(minDist + 0.5f);
+                return new Color(1f, 1f, 1f, alpha);
             });
         }
 
