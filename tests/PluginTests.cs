@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The load, settings, toggle and console jobs.
+    // Loading, the settings, the toggle key and the console command.
     public class PluginTests
     {
         private static readonly (System.Type, string)[] Hooks =

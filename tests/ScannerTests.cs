@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The stage scan and marker upkeep jobs.
+    // The stage scan and the upkeep of its markers.
     public class ScannerTests
     {
         [Fact]

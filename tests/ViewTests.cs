@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The icon, minimap and compass jobs.
+    // The icons, the minimap and the compass.
     public class ViewTests
     {
         private static void Near(float x, float y, Vector3 actual)
